@@ -28,7 +28,7 @@ namespace CyberCafeMonitorClient
         /// </summary>
         /// <param name="element">The element.</param>
         /// <returns></returns>
-        public static string GetName(ResourceDictionary element)
+        public static string GetName(this ResourceDictionary element)
         {
             // A dictionary that never had a name set yields null rather than throwing.
             if (!_mapping.ContainsKey(element))

@@ -129,7 +129,7 @@ namespace CyberCafeMonitorClient.CODE_Dialog
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             Utils_MessageBox messageBox = new Utils_MessageBox("还原鼠标无线设置至预设值?");
-            if (!messageBox.ShowMessageBoxDialog((int)Utils_MessageBox.MessageBoxIcon.Infomation, (int)Utils_MessageBox.MessageBoxButtons.OKCancel))
+            if (!messageBox.ShowMessageBoxDialog())
             {
                 return;
             }
