@@ -76,7 +76,7 @@ namespace Utils
             {
                 // The low byte goes first, in the order ReadAsync reassembles it. A 300-byte
                 // message gets header 0x2C 0x01.
-                byte[] bytes = new byte[4096];
+                byte[] bytes = new byte[bytes1.Length + 2];
 
                 // Write header first (the message length)
                 bytes[0] = (byte)(bytes1.Length & 0xFF);

@@ -58,6 +58,7 @@ namespace CyberCafeMonitorClient.CODE_Utils
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             this.TextBox_Message.Text = "";
+            this.PasswordBox_Message.Password = "";
 
             Close();
         }
