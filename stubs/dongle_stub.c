@@ -342,16 +342,23 @@ uint32_t HidP_GetCaps(const struct device *preparsed, HIDP_CAPS *caps)
     return HIDP_STATUS_SUCCESS;
 }
 
-BOOL HidD_SetFeature(intptr_t h, const uint8_t *report, uint32_t length)
+/* The device behind h when it takes feature reports, else -1. */
+static int feature_device(intptr_t h, uint32_t length)
 {
     int d = device_of(h);
-    if (d < 0)
-    {
-        return 0;
-    }
-    if (devices[d].feature_length == 0 || length == 0)
+    if (d >= 0 && (devices[d].feature_length == 0 || length == 0))
     {
         errno = ERROR_INVALID_FUNCTION;
+        return -1;
+    }
+    return d;
+}
+
+BOOL HidD_SetFeature(intptr_t h, const uint8_t *report, uint32_t length)
+{
+    int d = feature_device(h, length);
+    if (d < 0)
+    {
         return 0;
     }
     memset(dongle.last_feature, 0, FEATURE_LENGTH);
@@ -387,14 +394,9 @@ BOOL HidD_SetFeature(intptr_t h, const uint8_t *report, uint32_t length)
 
 BOOL HidD_GetFeature(intptr_t h, uint8_t *report, uint32_t length)
 {
-    int d = device_of(h);
+    int d = feature_device(h, length);
     if (d < 0)
     {
-        return 0;
-    }
-    if (devices[d].feature_length == 0 || length == 0)
-    {
-        errno = ERROR_INVALID_FUNCTION;
         return 0;
     }
     uint8_t reply[REPORT_LENGTH];
