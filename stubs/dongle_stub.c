@@ -19,13 +19,18 @@
  * completes the overlapped ReadFile queued on the dongle, and HidD_GetFeature returns the answer
  * to the last feature report: the read answer, or the set report itself.
  *
- * Handles are small integers, events are flags and waits never block: an event that is not set
- * gives WAIT_TIMEOUT at once. Errors are reported through errno, which .NET hands to
- * Marshal.GetLastWin32Error.
+ * Handles are small integers and events are flags. A wait with a timeout never blocks: an event
+ * that is not set gives WAIT_TIMEOUT at once; an infinite wait on such an event blocks until
+ * another thread sets it, as on Windows. Errors are reported through errno, which .NET hands to
+ * Marshal.GetLastWin32Error. CancelIoEx, or closing the handle, ends a pending read as cancelled.
+ *
+ * For the tests: stub_leave_unanswered(n) makes the dongle leave the next n read commands
+ * unanswered, and stub_open_handles() counts the handles that are open.
  */
 #include <errno.h>
 #include <stdint.h>
 #include <string.h>
+#include <unistd.h>
 
 typedef int BOOL;
 
@@ -33,13 +38,15 @@ typedef int BOOL;
 #define REPORT_LENGTH 65
 #define FEATURE_LENGTH 9
 #define STATUS_PENDING 0x103
+#define STATUS_CANCELLED 0xC0000120u
 #define WAIT_TIMEOUT 258
 #define HIDP_STATUS_SUCCESS 0x00110000
 #define HIDP_STATUS_INVALID_PREPARSED_DATA 0xC0110001u
 
 enum { ERROR_INVALID_FUNCTION = 1, ERROR_FILE_NOT_FOUND = 2, ERROR_TOO_MANY_OPEN_FILES = 4,
        ERROR_INVALID_HANDLE = 6, ERROR_INVALID_PARAMETER = 87, ERROR_INSUFFICIENT_BUFFER = 122,
-       ERROR_NO_MORE_ITEMS = 259, ERROR_IO_INCOMPLETE = 996, ERROR_IO_PENDING = 997 };
+       ERROR_NO_MORE_ITEMS = 259, ERROR_IO_INCOMPLETE = 996, ERROR_IO_PENDING = 997,
+       ERROR_NOT_FOUND = 1168 };
 
 struct device
 {
@@ -80,7 +87,23 @@ static struct
     uint8_t pair_data[REPORT_LENGTH];
     uint8_t next_output; /* 2 or 14: what the next output report carries */
     uint8_t software_ready;
+    int unanswered; /* read commands still to be left unanswered */
 } dongle;
+
+void stub_leave_unanswered(int count)
+{
+    dongle.unanswered = count;
+}
+
+int stub_open_handles(void)
+{
+    int count = 0;
+    for (int h = 1; h < MAX_HANDLES; h++)
+    {
+        count += handles[h].kind != FREE;
+    }
+    return count;
+}
 
 static intptr_t open_handle(int kind, int device, int manual_reset, int signalled)
 {
@@ -235,6 +258,10 @@ uint32_t WaitForSingleObject(intptr_t h, int milliseconds)
         errno = ERROR_INVALID_HANDLE;
         return 0xFFFFFFFF;
     }
+    while (!handles[h].signalled && milliseconds == -1)
+    {
+        usleep(10000);
+    }
     if (!handles[h].signalled)
     {
         return WAIT_TIMEOUT;
@@ -265,10 +292,14 @@ BOOL CancelIoEx(intptr_t h, OVERLAPPED *overlapped)
     {
         return 0;
     }
-    if (pending[d].handle == h)
+    if (pending[d].handle != h || pending[d].overlapped == NULL)
     {
-        pending[d].overlapped = NULL;
+        errno = ERROR_NOT_FOUND;
+        return 0;
     }
+    pending[d].overlapped->Internal = STATUS_CANCELLED;
+    set_event(pending[d].overlapped->hEvent, 1);
+    pending[d].overlapped = NULL;
     return 1;
 }
 
@@ -380,7 +411,13 @@ BOOL HidD_SetFeature(intptr_t h, const uint8_t *report, uint32_t length)
 
     uint8_t reply[REPORT_LENGTH];
     struct pending_read *read = &pending[d];
-    if (answer(dongle.last_feature, reply) && read->overlapped)
+    int answered = answer(dongle.last_feature, reply);
+    if (answered && dongle.unanswered > 0)
+    {
+        dongle.unanswered--;
+        answered = 0;
+    }
+    if (answered && read->overlapped)
     {
         uint32_t count = read->length < REPORT_LENGTH ? read->length : REPORT_LENGTH;
         memcpy(read->buffer, reply, count);

@@ -28,7 +28,8 @@ namespace Utils
                 int totalBytesRead = 0;
                 while (totalBytesRead < 2)                     
                 {
-                    int bytesRead = await stream.ReadAsync(bytes1, offset, bytes1.Length - offset);
+                    // Reads no further than the header, so a following message stays in the stream.
+                    int bytesRead = await stream.ReadAsync(bytes1, offset, 2 - offset);
                     if (bytesRead == 0)
                     {
                         return string.Empty;
@@ -48,7 +49,7 @@ namespace Utils
                 }
                 while (totalBytesRead - 2 < msgLength)
                 {
-                    int bytesRead = await stream.ReadAsync(bytes1, offset, bytes1.Length - offset);
+                    int bytesRead = await stream.ReadAsync(bytes1, offset, msgLength + 2 - offset);
                     if (bytesRead == 0)
                     {
                         return string.Empty;

@@ -5,16 +5,31 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace CyberCafeMonitorClient.Tests
 {
     /// <summary>
-    /// Runs the program's HID code on the dongle stand-in built from stubs/.
+    /// Runs the program's HID code on the dongle stand-in built from stubs/. Every test must leave
+    /// as many handles open as it found.
     /// </summary>
-    public class DongleTests
+    public class DongleTests : IDisposable
     {
         private const string UnknownPath = @"\\?\hid#vid_0000&pid_0000#none";
+
+        [DllImport("kernel32.dll")]
+        private static extern void stub_leave_unanswered(int count);
+
+        [DllImport("kernel32.dll")]
+        private static extern int stub_open_handles();
+
+        private readonly int openHandles = stub_open_handles();
+
+        public void Dispose()
+        {
+            Assert.Equal(openHandles, stub_open_handles());
+        }
 
         [StructLayout(LayoutKind.Sequential)]
         private struct OneByte
@@ -129,6 +144,32 @@ namespace CyberCafeMonitorClient.Tests
             EsSDK_API_CMD.GetLasMouseSpec(path, out byte[] spec);
 
             Assert.Equal(new byte[] { 0, 128, 1, 4, 2, 45, 0, 12, 0x06, 0x40, 2 }, spec.Take(11).ToArray());
+        }
+
+        [Fact]
+        public async Task ReadCommandsWithoutAReplyEndWithEmptyResults()
+        {
+            string path = DonglePath();
+
+            Task reads = Task.Run(() =>
+            {
+                stub_leave_unanswered(1);
+                Assert.Equal(0, EsSDK_API_CMD.GetReportRate(path));
+                stub_leave_unanswered(1);
+                Assert.Null(EsSDK_API_CMD.GetAutoPairEnable(path));
+                stub_leave_unanswered(1);
+                Assert.Equal("", EsSDK_API_CMD.GetRollingCode(path));
+                stub_leave_unanswered(1);
+                EsSDK_API_CMD.GetLasMouseSpec(path, out byte[] spec);
+                Assert.All(spec, b => Assert.Equal(0, b));
+                stub_leave_unanswered(1);
+                EsSDK_API_CMD.GetPairData(path, out byte[] pairData);
+                Assert.All(pairData, b => Assert.Equal(0, b));
+            });
+
+            // A read command left without a reply must still return.
+            Assert.Same(reads, await Task.WhenAny(reads, Task.Delay(TimeSpan.FromSeconds(10))));
+            await reads;
         }
 
         [Fact]

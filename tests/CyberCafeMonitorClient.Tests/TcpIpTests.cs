@@ -40,6 +40,18 @@ namespace CyberCafeMonitorClient.Tests
         }
 
         [Fact]
+        public async Task BackToBackFramedMessagesAreReadOneAtATime()
+        {
+            MemoryStream stream = new MemoryStream();
+            await TcpIp.WriteAsync(stream, "first", 1);
+            await TcpIp.WriteAsync(stream, "第二条", 1);
+            stream.Position = 0;
+
+            Assert.Equal("first", await TcpIp.ReadAsync(stream, 1));
+            Assert.Equal("第二条", await TcpIp.ReadAsync(stream, 1));
+        }
+
+        [Fact]
         public async Task UnframedMessageArrivesAsSent()
         {
             Assert.Equal("status:ok", await SendOverLoopback("status:ok", 0));

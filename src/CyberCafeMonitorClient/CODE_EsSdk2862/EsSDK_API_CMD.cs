@@ -85,11 +85,13 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 // falls through to the wait.
                 if (lastError == 1167) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return 0;
                 }
                 // 6 is ERROR_INVALID_HANDLE.
                 if (lastError == 6) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return 0;
                 }
             }
@@ -102,12 +104,13 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 NativeMethods.GetOverlappedResult(readHandle, ref overlapped, out totalRead, false);
                 if (totalRead == 0)
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return 0;
                 }
                 Marshal.Copy(unmanagedReadBuffer, readBuffer, 0, (Int32)totalRead);
                 Reportrate = readBuffer[2];
             }
-            Marshal.FreeHGlobal(unmanagedReadBuffer);
+            CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
             return Reportrate;
         }
 
@@ -174,21 +177,23 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 Int32 lastError = Marshal.GetLastWin32Error();
                 if (lastError == 1167) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return "";
                 }
                 if (lastError == 6) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return "";
                 }
             }
             WriteCMD(devicePath, 141, 0, 0, 0, 0, 0, 0, 0);
-            // An infinite wait (-1): if the device never answers command 141, this call never
-            // returns.
-            if (NativeMethods.WaitForSingleObject(overlapped.EventHandle, -1) == 0)
+            // Waits up to 1000 ms for the reply to command 141; without one the call gives "".
+            if (NativeMethods.WaitForSingleObject(overlapped.EventHandle, 1000) == 0)
             {
                 NativeMethods.GetOverlappedResult(readHandle, ref overlapped, out totalRead, false);
                 if (totalRead == 0)
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return "";
                 }
                 Marshal.Copy(unmanagedReadBuffer, readBuffer, 0, (Int32)totalRead);
@@ -200,7 +205,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                                                 readBuffer[5],
                                                 readBuffer[6]);
             }
-            Marshal.FreeHGlobal(unmanagedReadBuffer);
+            CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
             return serial;
         }
 
@@ -216,6 +221,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             readHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_READ | NativeMethods.GENERIC_WRITE);
             if (readHandle.ToInt32() == -1)
             {
+                Marshal.FreeHGlobal(unmanagedReadBuffer);
                 return;
             }
             var security = new NativeMethods.SECURITY_ATTRIBUTES();
@@ -235,25 +241,28 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 Int32 lastError = Marshal.GetLastWin32Error();
                 if (lastError == 1167) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return;
                 }
                 if (lastError == 6) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return;
                 }
             }
             WriteCMD(devicePath, 128, 0, 0, 0, 0, 0, 0, 0);
-            // An infinite wait, as in GetRollingCode.
-            if (NativeMethods.WaitForSingleObject(overlapped.EventHandle, -1) == 0)
+            // Waits up to 1000 ms, as in GetRollingCode.
+            if (NativeMethods.WaitForSingleObject(overlapped.EventHandle, 1000) == 0)
             {
                 NativeMethods.GetOverlappedResult(readHandle, ref overlapped, out totalRead, false);
                 if (totalRead == 0)
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return ;
                 }
                 Marshal.Copy(unmanagedReadBuffer, buffer, 0, (Int32)totalRead);
             }
-            Marshal.FreeHGlobal(unmanagedReadBuffer);
+            CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
         }
 
         /// <summary>
@@ -267,6 +276,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             IntPtr unmanagedReadBuffer = IntPtr.Zero;
             IntPtr readHandle = IntPtr.Zero;
             IntPtr hEventReadOverlapped = IntPtr.Zero;
+            var overlapped = new NativeOverlapped();
 
             // Allocate unmanaged memory for the buffer
             unmanagedReadBuffer = Marshal.AllocHGlobal(buffer.Length);
@@ -299,7 +309,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 }
 
                 // Set up OVERLAPPED structure
-                var overlapped = new NativeOverlapped
+                overlapped = new NativeOverlapped
                 {
                     OffsetHigh = 0,
                     OffsetLow = 0,
@@ -331,12 +341,12 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                               0,
                               0))
                 {
-                    // The pending read is left to the handle close in the finally block.
+                    // The pending read is left to the finally block, which cancels it.
                     throw new InvalidOperationException("WriteCMD failed.");
                 }
 
-                // Wait for the read to complete
-                if (NativeMethods.WaitForSingleObject(overlapped.EventHandle, -1) == 0)
+                // Wait up to 1000 ms for the read to complete
+                if (NativeMethods.WaitForSingleObject(overlapped.EventHandle, 1000) == 0)
                 {
                     NativeMethods.GetOverlappedResult(readHandle, ref overlapped, out totalRead, false);
                     if (totalRead == 0)
@@ -358,7 +368,11 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             }
             finally
             {
-                // Clean up unmanaged memory and handles to ensure no memory leaks
+                // Clean up unmanaged memory and handles to ensure no memory leaks; a read still
+                // pending is cancelled first, so that it can't write into the freed buffer.
+                if (readHandle != IntPtr.Zero && readHandle.ToInt32() != -1)
+                    CancelRead(readHandle, ref overlapped);
+
                 if (unmanagedReadBuffer != IntPtr.Zero)
                     Marshal.FreeHGlobal(unmanagedReadBuffer);
 
@@ -395,6 +409,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 return false;
             }
             IntPtr hEventWriteOverlapped = IntPtr.Zero;
+            GCHandle pinnedData = new GCHandle();
             try
             {
                 var security = new NativeMethods.SECURITY_ATTRIBUTES();
@@ -418,6 +433,9 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                     EventHandle = hEventWriteOverlapped
                 };
                 uint totalWritten;
+                // data stays pinned until the finally block, since the device may read it after
+                // WriteFile returns, while the write is pending.
+                pinnedData = GCHandle.Alloc(data, GCHandleType.Pinned);
                 if (!NativeMethods.WriteFile(
                     writeHandle,
                     data,
@@ -459,6 +477,10 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 {
                     NativeMethods.CloseHandle(writeHandle);
                 }
+                if (pinnedData.IsAllocated)
+                {
+                    pinnedData.Free();
+                }
             }
         }
 
@@ -494,10 +516,12 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 Int32 lastError = Marshal.GetLastWin32Error();
                 if (lastError == 1167) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return false;
                 }
                 if (lastError == 6) 
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return false;
                 }
             }
@@ -509,6 +533,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 NativeMethods.GetOverlappedResult(readHandle, ref overlapped, out totalRead, false);
                 if (totalRead == 0)
                 {
+                    CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
                     return false;
                 }
                 Marshal.Copy(unmanagedReadBuffer, readBuffer, 0, (Int32)totalRead);
@@ -518,7 +543,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             {
                 state = null;
             }
-            Marshal.FreeHGlobal(unmanagedReadBuffer);
+            CloseRead(readHandle, ref overlapped, unmanagedReadBuffer);
             return state;
         }
 
@@ -553,6 +578,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 return false;
             }
             IntPtr hEventWriteOverlapped = IntPtr.Zero;
+            GCHandle pinnedData = new GCHandle();
             try
             {
                 var security = new NativeMethods.SECURITY_ATTRIBUTES();
@@ -576,6 +602,9 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                     EventHandle = hEventWriteOverlapped
                 };
                 uint totalWritten;
+                // data stays pinned until the finally block, since the device may read it after
+                // WriteFile returns, while the write is pending.
+                pinnedData = GCHandle.Alloc(data, GCHandleType.Pinned);
                 if (!NativeMethods.WriteFile(
                     writeHandle,
                     data,
@@ -614,6 +643,10 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 {
                     NativeMethods.CloseHandle(writeHandle);
                 }
+                if (pinnedData.IsAllocated)
+                {
+                    pinnedData.Free();
+                }
             }
         }
 
@@ -624,6 +657,31 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
         {
             WriteCMD(devicePath, 9, tine, 0, 0, 0, 0, 0, 0);
             Thread.Sleep(100); 
+        }
+
+        /// <summary>
+        /// Cancels a read on readHandle that is still pending and waits for it to end, so that a late
+        /// reply can't reach its buffer or overlapped structure once they are released.
+        /// </summary>
+        private static void CancelRead(IntPtr readHandle, ref NativeOverlapped overlapped)
+        {
+            uint cancelledRead;
+            if (NativeMethods.CancelIoEx(readHandle, IntPtr.Zero))
+            {
+                NativeMethods.GetOverlappedResult(readHandle, ref overlapped, out cancelledRead, true);
+            }
+        }
+
+        /// <summary>
+        /// Ends a read of GetReportRate, GetRollingCode, GetLasMouseSpec or GetAutoPairEnable: cancels
+        /// it if it is still pending, closes the device handle and the event and frees the buffer.
+        /// </summary>
+        private static void CloseRead(IntPtr readHandle, ref NativeOverlapped overlapped, IntPtr unmanagedReadBuffer)
+        {
+            CancelRead(readHandle, ref overlapped);
+            NativeMethods.CloseHandle(overlapped.EventHandle);
+            NativeMethods.CloseHandle(readHandle);
+            Marshal.FreeHGlobal(unmanagedReadBuffer);
         }
     }
 }

@@ -299,11 +299,13 @@ namespace Hid.Api
             if (deviceHandle.ToInt32() == -1)
                 return false;
 
-            // A zero length means the caps lookup failed. That helper has already closed the
-            // handle, so it must not be closed again here.
+            // A zero length means the caps lookup failed or the device has no feature report.
             ushort length = GetFeatureReportLength(deviceHandle);
             if (length == 0)
+            {
+                NativeMethods.CloseHandle(deviceHandle);
                 return false;
+            }
             
             bool ret = NativeMethods.HidD_SetFeature(deviceHandle, ReportBuffer, length);
             if (!ret)
@@ -322,7 +324,10 @@ namespace Hid.Api
            
             ushort length = GetFeatureReportLength(deviceHandle);
             if (length == 0)
+            {
+                NativeMethods.CloseHandle(deviceHandle);
                 return false;
+            }
             bool ret = NativeMethods.HidD_GetFeature(deviceHandle, ReportBuffer,length);
             if (!ret)
                 Marshal.GetLastWin32Error();
@@ -336,7 +341,6 @@ namespace Hid.Api
             IntPtr pData = new IntPtr();
             if (!NativeMethods.HidD_GetPreparsedData(hidHandle, ref pData))
             {
-                NativeMethods.CloseHandle(hidHandle);
                 return 0;
             }
 
@@ -344,7 +348,6 @@ namespace Hid.Api
             if (NativeMethods.HidP_GetCaps(pData, ref capabilities) != NativeConstants.HIDP_STATUS_SUCCESS)
             {
                 NativeMethods.HidD_FreePreparsedData(pData);
-                NativeMethods.CloseHandle(hidHandle);
                 return 0;
             }
 
@@ -366,15 +369,13 @@ namespace Hid.Api
         }
 
         /// <summary>
-        /// Returns 0 on failure and closes the handle it was given in that case; on success the
-        /// caller still owns the handle.
+        /// Returns 0 on failure; the caller still owns the handle and closes it.
         /// </summary>
         public static ushort GetFeatureReportLength(IntPtr hidHandle)
         {
             IntPtr pData = new IntPtr();
             if (!NativeMethods.HidD_GetPreparsedData(hidHandle, ref pData))
             {
-                NativeMethods.CloseHandle(hidHandle);
                 return 0;
             }
 
@@ -382,7 +383,6 @@ namespace Hid.Api
             if (NativeMethods.HidP_GetCaps(pData, ref capabilities) != NativeConstants.HIDP_STATUS_SUCCESS)
             {
                 NativeMethods.HidD_FreePreparsedData(pData);
-                NativeMethods.CloseHandle(hidHandle);
                 return 0;
             }
 
