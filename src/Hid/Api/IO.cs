@@ -190,37 +190,37 @@ namespace Hid.Api
             {
                 return devicepath;
             }
-            int devicecout = 0;
+            int deviceIndex = 0;
             while (true)
             {
 
-                string devPath = GetDevicePath(deviceInfoSet, devicecout);
+                string devPath = GetDevicePath(deviceInfoSet, deviceIndex);
 
                 if (devPath == "")
                     break;
                 // Increments before the checks below so that a skipped device never makes the loop
                 // retry the same index.
-                devicecout++;
+                deviceIndex++;
 
-                IntPtr hidbuffer = OpenDeviceIO(devPath, NativeConstants.GENERIC_READ | NativeConstants.GENERIC_WRITE);
+                IntPtr hidHandle = OpenDeviceIO(devPath, NativeConstants.GENERIC_READ | NativeConstants.GENERIC_WRITE);
 
                 // Devices that refuse read/write access, such as keyboards and mice held by the
                 // system, are skipped silently.
-                if (hidbuffer.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
+                if (hidHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                     continue;
 
                 NativeMethods.HIDD_ATTRIBUTES hidDevAttrib = new NativeMethods.HIDD_ATTRIBUTES();
                 hidDevAttrib.Size = Marshal.SizeOf(hidDevAttrib);
 
-                if(!NativeMethods.HidD_GetAttributes(hidbuffer,ref hidDevAttrib))
+                if(!NativeMethods.HidD_GetAttributes(hidHandle,ref hidDevAttrib))
                 {
-                    CloseDeviceIO(hidbuffer);
+                    CloseDeviceIO(hidHandle);
                     continue;
                 }
                 IntPtr pData = new IntPtr();
-                if (!NativeMethods.HidD_GetPreparsedData(hidbuffer, ref pData))
+                if (!NativeMethods.HidD_GetPreparsedData(hidHandle, ref pData))
                 {
-                    CloseDeviceIO(hidbuffer);
+                    CloseDeviceIO(hidHandle);
                     continue;
                 }
 
@@ -238,7 +238,7 @@ namespace Hid.Api
                 // Preparsed data and the handle are released for every device that got this far,
                 // whether it matched or not.
                 NativeMethods.HidD_FreePreparsedData(pData);
-                CloseDeviceIO(hidbuffer);
+                CloseDeviceIO(hidHandle);
 
 
             }
@@ -251,23 +251,23 @@ namespace Hid.Api
         public static bool Get_HidDescriptorIDs(string devicePath,ref DescriptorIDs descriptorIDs)
         {
 
-            IntPtr manageBuffer = OpenDeviceIO(devicePath, 0);
-            if (manageBuffer.ToInt32() == -1)
+            IntPtr deviceHandle = OpenDeviceIO(devicePath, 0);
+            if (deviceHandle.ToInt32() == -1)
             {
                 return false;
             }
             NativeMethods.HIDD_ATTRIBUTES hidDevAttrib = new NativeMethods.HIDD_ATTRIBUTES();
             hidDevAttrib.Size = Marshal.SizeOf(hidDevAttrib);
 
-            if (!NativeMethods.HidD_GetAttributes(manageBuffer, ref hidDevAttrib))
+            if (!NativeMethods.HidD_GetAttributes(deviceHandle, ref hidDevAttrib))
             {
-                CloseDeviceIO(manageBuffer);
+                CloseDeviceIO(deviceHandle);
                 return false;
             }
             IntPtr pData = new IntPtr();
-            if (!NativeMethods.HidD_GetPreparsedData(manageBuffer, ref pData))
+            if (!NativeMethods.HidD_GetPreparsedData(deviceHandle, ref pData))
             {
-                CloseDeviceIO(manageBuffer);
+                CloseDeviceIO(deviceHandle);
                 return false;
             }
 
@@ -276,12 +276,12 @@ namespace Hid.Api
 
             descriptorIDs.VendorID = hidDevAttrib.VendorID;
             descriptorIDs.ProductID = hidDevAttrib.ProductID;
-            // Narrowed to ushort; the version field holds the device release number.
-            descriptorIDs.ReleaseNum = (ushort)hidDevAttrib.VersionNumber;
+            // The version field holds the device release number.
+            descriptorIDs.ReleaseNum = hidDevAttrib.VersionNumber;
             descriptorIDs.UsagePage = capabilities.UsagePage;
             descriptorIDs.Usage = capabilities.Usage;
             NativeMethods.HidD_FreePreparsedData(pData);
-            CloseDeviceIO(manageBuffer);
+            CloseDeviceIO(deviceHandle);
 
             return true;
         }
