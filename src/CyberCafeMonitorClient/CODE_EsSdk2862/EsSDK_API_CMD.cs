@@ -58,7 +58,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             Int32 Reportrate = 0;
             IntPtr readHandle;
             readHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_READ | NativeMethods.GENERIC_WRITE);
-            if (readHandle.ToInt32() == -1)
+            if (readHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 return 0;
             }
@@ -154,7 +154,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             String serial = "";
             IntPtr readHandle;
             readHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_READ | NativeMethods.GENERIC_WRITE);
-            if (readHandle.ToInt32() == -1)
+            if (readHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 return "";
             }
@@ -219,7 +219,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             var unmanagedReadBuffer = Marshal.AllocHGlobal(buffer.Length);
             IntPtr readHandle;
             readHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_READ | NativeMethods.GENERIC_WRITE);
-            if (readHandle.ToInt32() == -1)
+            if (readHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 Marshal.FreeHGlobal(unmanagedReadBuffer);
                 return;
@@ -285,7 +285,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             {
                 // Open the device
                 readHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_READ | NativeMethods.GENERIC_WRITE);
-                if (readHandle == IntPtr.Zero || readHandle.ToInt32() == -1)
+                if (readHandle == IntPtr.Zero || readHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 {
                     return;
                 }
@@ -370,13 +370,13 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             {
                 // Clean up unmanaged memory and handles to ensure no memory leaks; a read still
                 // pending is cancelled first, so that it can't write into the freed buffer.
-                if (readHandle != IntPtr.Zero && readHandle.ToInt32() != -1)
+                if (readHandle != IntPtr.Zero && readHandle.ToInt32() != NativeConstants.INVALID_HANDLE_VALUE)
                     CancelRead(readHandle, ref overlapped);
 
                 if (unmanagedReadBuffer != IntPtr.Zero)
                     Marshal.FreeHGlobal(unmanagedReadBuffer);
 
-                if (readHandle != IntPtr.Zero && readHandle.ToInt32() != -1)
+                if (readHandle != IntPtr.Zero && readHandle.ToInt32() != NativeConstants.INVALID_HANDLE_VALUE)
                     NativeMethods.CloseHandle(readHandle);
 
                 if (hEventReadOverlapped != IntPtr.Zero)
@@ -403,7 +403,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 throw new ArgumentException("Data buffer cannot be null or empty.", nameof(data));
             }
             IntPtr writeHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_WRITE);
-            if (writeHandle == IntPtr.Zero || writeHandle.ToInt32() == -1)
+            if (writeHandle == IntPtr.Zero || writeHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 System.Console.WriteLine("Failed to open device. Error: {0}", Marshal.GetLastWin32Error());
                 return false;
@@ -473,7 +473,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 {
                     NativeMethods.CloseHandle(hEventWriteOverlapped);
                 }
-                if (writeHandle != IntPtr.Zero && writeHandle.ToInt32() != -1)
+                if (writeHandle != IntPtr.Zero && writeHandle.ToInt32() != NativeConstants.INVALID_HANDLE_VALUE)
                 {
                     NativeMethods.CloseHandle(writeHandle);
                 }
@@ -493,7 +493,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
             Boolean? state = false;
             IntPtr readHandle;
             readHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_READ | NativeMethods.GENERIC_WRITE);
-            if (readHandle.ToInt32() == -1)
+            if (readHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 return false;
             }
@@ -572,7 +572,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 return false;
             }
             IntPtr writeHandle = IO.OpenDeviceIO(devicePath, NativeMethods.GENERIC_WRITE);
-            if (writeHandle == IntPtr.Zero || writeHandle.ToInt32() == -1)
+            if (writeHandle == IntPtr.Zero || writeHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 System.Console.WriteLine("Failed to open device. Error: {0}", Marshal.GetLastWin32Error());
                 return false;
@@ -639,7 +639,7 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
                 {
                     NativeMethods.CloseHandle(hEventWriteOverlapped);
                 }
-                if (writeHandle != IntPtr.Zero && writeHandle.ToInt32() != -1)
+                if (writeHandle != IntPtr.Zero && writeHandle.ToInt32() != NativeConstants.INVALID_HANDLE_VALUE)
                 {
                     NativeMethods.CloseHandle(writeHandle);
                 }

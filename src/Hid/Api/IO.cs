@@ -84,7 +84,7 @@ namespace Hid.Api
             IntPtr ptr = OpenDeviceIO(devicePath, 0);
             // CreateFile returns INVALID_HANDLE_VALUE, -1, on failure; an empty string is returned
             // for any device that cannot be opened.
-            if (ptr.ToInt32() == -1)
+            if (ptr.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return "";
 
             // Capacity is passed as the buffer length; if the HidD call fails the builder stays
@@ -97,7 +97,7 @@ namespace Hid.Api
         public static string GetProductString(string devicePath)
         {
             IntPtr ptr = OpenDeviceIO(devicePath, 0);
-            if (ptr.ToInt32() == -1)
+            if (ptr.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return "";
 
             StringBuilder sb = new StringBuilder(256);
@@ -108,7 +108,7 @@ namespace Hid.Api
         public static string GetSerialNumberString(string devicePath)
         {
             IntPtr ptr = OpenDeviceIO(devicePath, 0);
-            if (ptr.ToInt32() == -1)
+            if (ptr.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return "";
 
             StringBuilder sb = new StringBuilder(256);
@@ -120,7 +120,7 @@ namespace Hid.Api
         public static string GetIndexedString(string devicePath,uint uiIndex)
         {
             IntPtr ptr = OpenDeviceIO(devicePath, 0);
-            if (ptr.ToInt32() == -1)
+            if (ptr.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return "";
 
             StringBuilder sb = new StringBuilder(256);
@@ -252,7 +252,7 @@ namespace Hid.Api
         {
 
             IntPtr deviceHandle = OpenDeviceIO(devicePath, 0);
-            if (deviceHandle.ToInt32() == -1)
+            if (deviceHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
             {
                 return false;
             }
@@ -296,7 +296,7 @@ namespace Hid.Api
         public static bool SetFeature(string devicePath, byte[]ReportBuffer)
         {
             IntPtr deviceHandle = OpenDeviceIO(devicePath,NativeConstants.GENERIC_READ|NativeConstants.GENERIC_WRITE);
-            if (deviceHandle.ToInt32() == -1)
+            if (deviceHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return false;
 
             // A zero length means the caps lookup failed or the device has no feature report.
@@ -319,7 +319,7 @@ namespace Hid.Api
         public static bool GetFeature(string devicePath, byte[] ReportBuffer)
         {
             IntPtr deviceHandle = OpenDeviceIO(devicePath, NativeConstants.GENERIC_READ | NativeConstants.GENERIC_WRITE);
-            if (deviceHandle.ToInt32() == -1)
+            if (deviceHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return false;
            
             ushort length = GetFeatureReportLength(deviceHandle);
@@ -359,7 +359,7 @@ namespace Hid.Api
         public static ushort GetInputReportLength(string devicePath)
         {
             IntPtr deviceHandle = OpenDeviceIO(devicePath, NativeConstants.GENERIC_READ | NativeConstants.GENERIC_WRITE);
-            if (deviceHandle.ToInt32() == -1)
+            if (deviceHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return 0;
 
             ushort length = GetInputReportLength(deviceHandle);
@@ -394,7 +394,7 @@ namespace Hid.Api
         public static ushort GetFeatureReportLength(string devicePath)
         {
             IntPtr deviceHandle = OpenDeviceIO(devicePath, NativeConstants.GENERIC_READ | NativeConstants.GENERIC_WRITE);
-            if (deviceHandle.ToInt32() == -1)
+            if (deviceHandle.ToInt32() == NativeConstants.INVALID_HANDLE_VALUE)
                 return 0;
 
             ushort length = GetFeatureReportLength(deviceHandle);
