@@ -129,10 +129,10 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
         /// </summary>
         public static void SetDPIValue(String devicePath, Int32 dpi, Int32 index)
         {
-            Byte tempvalue1 = Convert.ToByte(dpi >> 8);
-            Byte tempvalue2 = Convert.ToByte(dpi & 255);
-            Byte tempindex = Convert.ToByte(index);
-            WriteCMD(devicePath, 7, tempvalue1, tempvalue2, 0, 0, 0, tempindex, 0);
+            Byte dpiHigh = Convert.ToByte(dpi >> 8);
+            Byte dpiLow = Convert.ToByte(dpi & 255);
+            Byte slotIndex = Convert.ToByte(index);
+            WriteCMD(devicePath, 7, dpiHigh, dpiLow, 0, 0, 0, slotIndex, 0);
             Thread.Sleep(100); 
         }
 
@@ -653,9 +653,9 @@ namespace CyberCafeMonitorClient.CODE_EsSdk2862
         /// <summary>
         /// Command 9 carries the power-down time code.
         /// </summary>
-        public static void SetMousePowerdownTime(String devicePath, Byte tine)
+        public static void SetMousePowerdownTime(String devicePath, Byte time)
         {
-            WriteCMD(devicePath, 9, tine, 0, 0, 0, 0, 0, 0);
+            WriteCMD(devicePath, 9, time, 0, 0, 0, 0, 0, 0);
             Thread.Sleep(100); 
         }
 
