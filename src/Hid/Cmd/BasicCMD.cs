@@ -76,18 +76,18 @@ namespace Hid.Cmd
         {
             // Keeps the sent header before GetFeature overwrites featureData, so the echo can be
             // compared afterwards.
-            byte[] readFeatureBuffer = new byte[8];
+            byte[] sentHeader = new byte[8];
             // featureData must hold at least 8 bytes or BlockCopy throws.
-            Buffer.BlockCopy(featureData, 0, readFeatureBuffer, 0, readFeatureBuffer.Length);
+            Buffer.BlockCopy(featureData, 0, sentHeader, 0, sentHeader.Length);
 
             if(!IO.SetFeature(devicePath, featureData))
                 return false;
             if (!IO.GetFeature(devicePath, featureData))
                 return false;
 
-            for(int i = 0; i < readFeatureBuffer.Length;i++)
+            for(int i = 0; i < sentHeader.Length;i++)
             {
-                if (featureData[i] != readFeatureBuffer[i])
+                if (featureData[i] != sentHeader[i])
                     return false;
             }
             return true;
@@ -120,7 +120,7 @@ namespace Hid.Cmd
         /// The uint is written in machine byte order, little-endian on x86 and x64: 0x01020304
         /// becomes bytes 8 to 11 as 04 03 02 01.
         /// </summary>
-        public static bool WritetData(string devicePath, byte cmd0, byte cmd1, byte cmd2, byte cmd3, byte cmd4, byte cmd5, byte cmd6, byte cmd7, uint Data)
+        public static bool WriteData(string devicePath, byte cmd0, byte cmd1, byte cmd2, byte cmd3, byte cmd4, byte cmd5, byte cmd6, byte cmd7, uint Data)
         {
             byte[] feaBUffer = new byte[64];
 
@@ -144,7 +144,7 @@ namespace Hid.Cmd
         /// Each uint takes 4 bytes, so at most 14 values fit after the header (14 × 4 = 56).
         /// Copying Data.Length * 4 bytes matches the byte count BlockCopy expects for a uint array.
         /// </summary>
-        public static bool WritetData(string devicePath, byte cmd0, byte cmd1, byte cmd2, byte cmd3, byte cmd4, byte cmd5, byte cmd6, byte cmd7, uint[] Data)
+        public static bool WriteData(string devicePath, byte cmd0, byte cmd1, byte cmd2, byte cmd3, byte cmd4, byte cmd5, byte cmd6, byte cmd7, uint[] Data)
         {
             byte[] feaBUffer = new byte[64];
 
@@ -180,9 +180,9 @@ namespace Hid.Cmd
             feaBUffer[7] = cmd7;
 
             // Copy of the sent header, taken before GetFeature overwrites the packet.
-            byte[] readBuffer = new byte[8];
+            byte[] sentHeader = new byte[8];
 
-            Buffer.BlockCopy(feaBUffer, 0, readBuffer, 0, readBuffer.Length);
+            Buffer.BlockCopy(feaBUffer, 0, sentHeader, 0, sentHeader.Length);
 
             if (!IO.SetFeature(devicePath, feaBUffer))
                 return false;
@@ -192,9 +192,9 @@ namespace Hid.Cmd
 
             // A reply whose first 8 bytes differ from the sent header is rejected, which also
             // catches a reply to another command.
-            for (int i = 0; i < readBuffer.Length; i++)
+            for (int i = 0; i < sentHeader.Length; i++)
             {
-                if (feaBUffer[i] != readBuffer[i])
+                if (feaBUffer[i] != sentHeader[i])
                     return false;
             }
             Data = feaBUffer[8];
@@ -208,8 +208,8 @@ namespace Hid.Cmd
         /// </summary>
         public static bool Read(string devicePath, byte[] featureData)
         {
-            byte[] readFeatureBuffer = new byte[8];
-            Buffer.BlockCopy(featureData, 0, readFeatureBuffer, 0, readFeatureBuffer.Length);
+            byte[] sentHeader = new byte[8];
+            Buffer.BlockCopy(featureData, 0, sentHeader, 0, sentHeader.Length);
             
             if (!IO.SetFeature(devicePath, featureData))
                 return false;
@@ -219,9 +219,9 @@ namespace Hid.Cmd
                 return false;
 
 
-            for (int i = 0; i < readFeatureBuffer.Length; i++)
+            for (int i = 0; i < sentHeader.Length; i++)
             {
-                if (featureData[i] != readFeatureBuffer[i])
+                if (featureData[i] != sentHeader[i])
                     return false;
             }
 
@@ -241,9 +241,9 @@ namespace Hid.Cmd
             feaBUffer[6] = cmd6;
             feaBUffer[7] = cmd7;
 
-            byte[] readBuffer = new byte[8];
+            byte[] sentHeader = new byte[8];
 
-            Buffer.BlockCopy(feaBUffer, 0, readBuffer, 0, readBuffer.Length);
+            Buffer.BlockCopy(feaBUffer, 0, sentHeader, 0, sentHeader.Length);
 
             if (!IO.SetFeature(devicePath, feaBUffer))
                 return false;
@@ -253,12 +253,12 @@ namespace Hid.Cmd
                 return false;
 
 
-            for (int i = 0; i < readBuffer.Length; i++)
+            for (int i = 0; i < sentHeader.Length; i++)
             {
-                if (feaBUffer[i] != readBuffer[i])
+                if (feaBUffer[i] != sentHeader[i])
                     return false;
             }
-            // Reads reply bytes 8 to 11 in machine byte order, the reverse of WritetData.
+            // Reads reply bytes 8 to 11 in machine byte order, the reverse of WriteData.
             Data = BitConverter.ToUInt32(feaBUffer, 8);
 
             return true;
@@ -277,9 +277,9 @@ namespace Hid.Cmd
             feaBUffer[6] = cmd6;
             feaBUffer[7] = cmd7;
 
-            byte[] readBuffer = new byte[8];
+            byte[] sentHeader = new byte[8];
 
-            Buffer.BlockCopy(feaBUffer, 0, readBuffer, 0, readBuffer.Length);
+            Buffer.BlockCopy(feaBUffer, 0, sentHeader, 0, sentHeader.Length);
 
             if (!IO.SetFeature(devicePath, feaBUffer))
                 return false;
@@ -289,9 +289,9 @@ namespace Hid.Cmd
                 return false;
 
 
-            for (int i = 0; i < readBuffer.Length; i++)
+            for (int i = 0; i < sentHeader.Length; i++)
             {
-                if (feaBUffer[i] != readBuffer[i])
+                if (feaBUffer[i] != sentHeader[i])
                     return false;
             }
             // The caller sizes Data; at most 14 uints fit in the 56 reply bytes after the header.
@@ -312,9 +312,9 @@ namespace Hid.Cmd
             feaBUffer[6] = cmd6;
             feaBUffer[7] = cmd7;
 
-            byte[] readBuffer = new byte[8];
+            byte[] sentHeader = new byte[8];
 
-            Buffer.BlockCopy(feaBUffer, 0, readBuffer, 0, readBuffer.Length);
+            Buffer.BlockCopy(feaBUffer, 0, sentHeader, 0, sentHeader.Length);
 
             if (!IO.SetFeature(devicePath, feaBUffer))
                 return false;
@@ -324,9 +324,9 @@ namespace Hid.Cmd
                 return false;
 
 
-            for (int i = 0; i < readBuffer.Length; i++)
+            for (int i = 0; i < sentHeader.Length; i++)
             {
-                if (feaBUffer[i] != readBuffer[i])
+                if (feaBUffer[i] != sentHeader[i])
                     return false;
             }
             // Fills the existing array in place, taking Data.Length bytes from offset 8; more than
@@ -352,9 +352,9 @@ namespace Hid.Cmd
             feaBUffer[6] = cmd6;
             feaBUffer[7] = cmd7;
 
-            byte[] readBuffer = new byte[8];
+            byte[] sentHeader = new byte[8];
 
-            Buffer.BlockCopy(feaBUffer, 0, readBuffer, 0, readBuffer.Length);
+            Buffer.BlockCopy(feaBUffer, 0, sentHeader, 0, sentHeader.Length);
 
             if (!IO.SetFeature(devicePath, feaBUffer))
                 return false;
@@ -364,9 +364,9 @@ namespace Hid.Cmd
                 return false;
 
 
-            for (int i = 0; i < readBuffer.Length; i++)
+            for (int i = 0; i < sentHeader.Length; i++)
             {
-                if (feaBUffer[i] != readBuffer[i])
+                if (feaBUffer[i] != sentHeader[i])
                     return false;
             }
             structure = Utils.BytesToStruct(feaBUffer, 8,structure.GetType());
