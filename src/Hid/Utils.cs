@@ -30,16 +30,16 @@ namespace Hid
             }
         }
 
-        public static object BytesToStruct(byte[] bytes, int StartIndex, Type strcutType)
+        public static object BytesToStruct(byte[] bytes, int StartIndex, Type structType)
         {
-            int size = Marshal.SizeOf(strcutType);
+            int size = Marshal.SizeOf(structType);
             IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {
-                // Exactly Marshal.SizeOf(strcutType) bytes are copied from StartIndex, so the
+                // Exactly Marshal.SizeOf(structType) bytes are copied from StartIndex, so the
                 // array must hold that many bytes past it.
                 Marshal.Copy(bytes, StartIndex, buffer, size);
-                return Marshal.PtrToStructure(buffer, strcutType);
+                return Marshal.PtrToStructure(buffer, structType);
             }
             finally
             {

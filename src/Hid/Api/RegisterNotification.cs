@@ -54,16 +54,16 @@ namespace Hid.Api
             notificationFilter.dbch_reserved = 0;
             // Notifications are limited to events on this one device handle.
             notificationFilter.dbch_handle = notifyHandle;
-            IntPtr devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(notificationFilter.dbch_size);
+            IntPtr devBroadcastHandleBuffer = Marshal.AllocHGlobal(notificationFilter.dbch_size);
 
             // Marshal the managed structure into the preallocated memory
-            Marshal.StructureToPtr(notificationFilter, devBroadcastDeviceInterfaceBuffer, true);
+            Marshal.StructureToPtr(notificationFilter, devBroadcastHandleBuffer, true);
 
             // Register
-            NotificationHandle = NativeMethods.RegisterDeviceNotification(windowHandle, devBroadcastDeviceInterfaceBuffer, NativeMethods.DEVICE_NOTIFY.DEVICE_NOTIFY_WINDOW_HANDLE);
+            NotificationHandle = NativeMethods.RegisterDeviceNotification(windowHandle, devBroadcastHandleBuffer, NativeMethods.DEVICE_NOTIFY.DEVICE_NOTIFY_WINDOW_HANDLE);
 
             // Properly cleanup
-            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
+            Marshal.FreeHGlobal(devBroadcastHandleBuffer);
         }
 
         // Unregisters your window from recieving USB notifications (i.e. WM_DEVICECHANGE).

@@ -64,13 +64,13 @@ namespace Hid.Mgmt
                             {
                                
 
-                                Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1 devicename = new Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1();
+                                Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1 deviceInterface = new Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1();
 
-                                System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, devicename);
+                                System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, deviceInterface);
 
                                 // dbcc_name is a fixed-size character array. The path ends at the
                                 // first NUL, and if no NUL is found no callback is raised.
-                                string devicePath = new string(devicename.dbcc_name);
+                                string devicePath = new string(deviceInterface.dbcc_name);
                                 int strend = devicePath.IndexOf('\0');
                                 if (strend != -1) 
                                 {
@@ -109,13 +109,13 @@ namespace Hid.Mgmt
                         {
 
 
-                            Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1 devicename = new Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1();
+                            Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1 deviceInterface = new Hid.Api.NativeMethods.DEV_BROADCAST_DEVICEINTERFACE_1();
 
-                            System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, devicename);
+                            System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, deviceInterface);
 
                        
                             
-                            string devicePath = new string(devicename.dbcc_name);
+                            string devicePath = new string(deviceInterface.dbcc_name);
                             int strend = devicePath.IndexOf('\0');
                             if (strend != -1)
                             {
