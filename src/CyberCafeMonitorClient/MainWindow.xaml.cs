@@ -26,7 +26,7 @@ namespace CyberCafeMonitorClient
         {
             public string DonglePath;
             public string MousePath;
-            public ushort DonglPID;
+            public ushort DonglePID;
         }
 
         public DeviceInfomation DeviceInfo;
@@ -58,12 +58,12 @@ namespace CyberCafeMonitorClient
             if (donglePaths.Count > 0 && IO.Get_HidDescriptorIDs(donglePaths[0], ref descriptorIDs))
             {
                 this.DeviceInfo.DonglePath = donglePaths[0];
-                this.DeviceInfo.DonglPID = descriptorIDs.ProductID;
+                this.DeviceInfo.DonglePID = descriptorIDs.ProductID;
             }
             else
             {
                 this.DeviceInfo.DonglePath = null;
-                this.DeviceInfo.DonglPID = 0;
+                this.DeviceInfo.DonglePID = 0;
             }
         }
 

@@ -24,48 +24,48 @@ namespace CyberCafeMonitorClient.CODE_Dialog
             // This handler also runs when code sets IsChecked, as in Window_Initialized and the
             // reset button.
             int selValue = Convert.ToInt32((sender as RadioButton).Tag);
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
+            var mainWindow = Application.Current.MainWindow as MainWindow;
             // Each level is written to the dongle first, then to the mouse only when a mouse path
             // is known, and then kept in AppConfig. A value outside 0 to 4 changes nothing.
             switch (selValue)
             {
                 case 0:
-                    EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.DonglePath, 0);
-                    if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+                    EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.DonglePath, 0);
+                    if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
                     {
-                        EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.MousePath, 0);
+                        EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.MousePath, 0);
                     }
                     App.Attribute.AppConfig.TXpower = 0;
                     break;
                 case 1:
-                    EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.DonglePath, 1);
-                    if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+                    EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.DonglePath, 1);
+                    if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
                     {
-                        EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.MousePath, 1);
+                        EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.MousePath, 1);
                     }
                     App.Attribute.AppConfig.TXpower = 1;
                     break;
                 case 2:
-                    EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.DonglePath, 2);
-                    if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+                    EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.DonglePath, 2);
+                    if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
                     {
-                        EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.MousePath, 2);
+                        EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.MousePath, 2);
                     }
                     App.Attribute.AppConfig.TXpower = 2;
                     break;
                 case 3:
-                    EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.DonglePath, 3);
-                    if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+                    EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.DonglePath, 3);
+                    if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
                     {
-                        EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.MousePath, 3);
+                        EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.MousePath, 3);
                     }
                     App.Attribute.AppConfig.TXpower = 3;
                     break;
                 case 4:
-                    EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.DonglePath, 4);
-                    if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+                    EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.DonglePath, 4);
+                    if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
                     {
-                        EsSDK_API_CMD.SetTXpower(carConfigForm.DeviceInfo.MousePath, 4);
+                        EsSDK_API_CMD.SetTXpower(mainWindow.DeviceInfo.MousePath, 4);
                     }
                     App.Attribute.AppConfig.TXpower = 4;
                     break;
@@ -116,14 +116,14 @@ namespace CyberCafeMonitorClient.CODE_Dialog
         /// </summary>
         private void ToggleButton_AutoPairEnable_Checked(object sender, RoutedEventArgs e)
         {
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
-            EsSDK_API_CMD.SetAutoPairEnable(carConfigForm.DeviceInfo.DonglePath, 1);
+            var mainWindow = Application.Current.MainWindow as MainWindow;
+            EsSDK_API_CMD.SetAutoPairEnable(mainWindow.DeviceInfo.DonglePath, 1);
         }
 
         private void ToggleButton_AutoPairEnable_Unchecked(object sender, RoutedEventArgs e)
         {
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
-            EsSDK_API_CMD.SetAutoPairEnable(carConfigForm.DeviceInfo.DonglePath, 0);
+            var mainWindow = Application.Current.MainWindow as MainWindow;
+            EsSDK_API_CMD.SetAutoPairEnable(mainWindow.DeviceInfo.DonglePath, 0);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -134,7 +134,7 @@ namespace CyberCafeMonitorClient.CODE_Dialog
                 return;
             }
 
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
+            var mainWindow = Application.Current.MainWindow as MainWindow;
             // Setting Slider.Value in code raises neither LostMouseCapture nor KeyUp, so the
             // device write is called directly.
             Slider_Powerdown.Value = 60;
@@ -148,7 +148,7 @@ namespace CyberCafeMonitorClient.CODE_Dialog
             // already checked. If it was, Checked is not raised and nothing is re-sent.
             RadioButton_DefaultTX4.IsChecked = true;
             System.Threading.Thread.Sleep(16);
-            if (carConfigForm.DeviceInfo.DonglPID == 0x3044)
+            if (mainWindow.DeviceInfo.DonglePID == 0x3044)
             {
                 ToggleButton_AutoPairEnable.IsChecked = true;
             }
@@ -166,7 +166,7 @@ namespace CyberCafeMonitorClient.CODE_Dialog
         /// </summary>
         private void Window_Initialized(object sender, EventArgs e)
         {
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
+            var mainWindow = Application.Current.MainWindow as MainWindow;
 
             byte tx_power = App.Attribute.AppConfig.TXpower;
             switch (tx_power)
@@ -203,7 +203,7 @@ namespace CyberCafeMonitorClient.CODE_Dialog
 
             // The result has three states. True means supported and on. False means off or
             // unsupported. Null gives no answer, and the toggle is then disabled.
-            bool? AutoPairEnable = EsSDK_API_CMD.GetAutoPairEnable(carConfigForm.DeviceInfo.DonglePath);
+            bool? AutoPairEnable = EsSDK_API_CMD.GetAutoPairEnable(mainWindow.DeviceInfo.DonglePath);
             // Setting IsChecked to true raises Checked, which writes 1 to the dongle again.
             if (AutoPairEnable == true)
             {
@@ -214,15 +214,15 @@ namespace CyberCafeMonitorClient.CODE_Dialog
             else if (AutoPairEnable == false)
             {
                 // Probe step: write 1 and read it back to tell "off" from "not supported".
-                EsSDK_API_CMD.SetAutoPairEnable(carConfigForm.DeviceInfo.DonglePath, 1);
+                EsSDK_API_CMD.SetAutoPairEnable(mainWindow.DeviceInfo.DonglePath, 1);
                 System.Threading.Thread.Sleep(16);
-                AutoPairEnable = EsSDK_API_CMD.GetAutoPairEnable(carConfigForm.DeviceInfo.DonglePath);
+                AutoPairEnable = EsSDK_API_CMD.GetAutoPairEnable(mainWindow.DeviceInfo.DonglePath);
                 // The read-back confirms support, so the original off state is restored before the
                 // toggle is enabled. The toggle starts unchecked, so setting IsChecked to false
                 // raises no Unchecked event.
                 if (AutoPairEnable == true)
                 {
-                    EsSDK_API_CMD.SetAutoPairEnable(carConfigForm.DeviceInfo.DonglePath, 0);
+                    EsSDK_API_CMD.SetAutoPairEnable(mainWindow.DeviceInfo.DonglePath, 0);
                     ToggleButton_AutoPairEnable.IsEnabled = true;
                     ToggleButton_AutoPairEnable.IsChecked = false;
                 }
@@ -245,29 +245,29 @@ namespace CyberCafeMonitorClient.CODE_Dialog
         /// </summary>
         private void SetMousePowerdownTime(byte value)
         {
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
-            EsSDK_API_CMD.SetMousePowerdownTime(carConfigForm.DeviceInfo.DonglePath, value);
-            if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+            var mainWindow = Application.Current.MainWindow as MainWindow;
+            EsSDK_API_CMD.SetMousePowerdownTime(mainWindow.DeviceInfo.DonglePath, value);
+            if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
             {
-                EsSDK_API_CMD.SetMousePowerdownTime(carConfigForm.DeviceInfo.MousePath, value);
+                EsSDK_API_CMD.SetMousePowerdownTime(mainWindow.DeviceInfo.MousePath, value);
             }
         }
 
         private void SetDebounce(byte value)
         {
-            var carConfigForm = Application.Current.MainWindow as MainWindow;
+            var mainWindow = Application.Current.MainWindow as MainWindow;
             // Index 0 stays 0 and bytes 1 to 64 carry the value. For example, a value of 20 gives
             // [0, 20, 20, ..., 20], with 64 copies.
-            byte[] debouns = new byte[65];
-            for (int i = 1; i < debouns.Length; i++)
+            byte[] debounceData = new byte[65];
+            for (int i = 1; i < debounceData.Length; i++)
             {
-                debouns[i] = value;
+                debounceData[i] = value;
             }
 
-            EsSDK_API_CMD.SetDebounceData(carConfigForm.DeviceInfo.DonglePath, debouns);
-            if (!string.IsNullOrWhiteSpace(carConfigForm.DeviceInfo.MousePath))
+            EsSDK_API_CMD.SetDebounceData(mainWindow.DeviceInfo.DonglePath, debounceData);
+            if (!string.IsNullOrWhiteSpace(mainWindow.DeviceInfo.MousePath))
             {
-                EsSDK_API_CMD.SetDebounceData(carConfigForm.DeviceInfo.MousePath, debouns);
+                EsSDK_API_CMD.SetDebounceData(mainWindow.DeviceInfo.MousePath, debounceData);
             }
         }
     }
