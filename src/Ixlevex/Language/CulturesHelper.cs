@@ -52,7 +52,7 @@ namespace Ixlevex.Language
 
                 
                 // Starts as the invariant culture and is overwritten on each pass of the loop.
-                CultureInfo _cultureInfo = new CultureInfo("");
+                CultureInfo cultureInfo = new CultureInfo("");
 
                 // Names are tried and kept in this order, so SupportedCultures[0] is zh-TW
                 // whenever that name resolves.
@@ -81,10 +81,10 @@ namespace Ixlevex.Language
                     {
                         // GetCultureInfo returns a cached read-only instance. A name the system
                         // does not know raises an ArgumentException, which is handled below.
-                        _cultureInfo = CultureInfo.GetCultureInfo(rstrCultureName);
-                        if (_cultureInfo != null)
+                        cultureInfo = CultureInfo.GetCultureInfo(rstrCultureName);
+                        if (cultureInfo != null)
                         {
-                            SupportedCultureList.Add(_cultureInfo);
+                            SupportedCultureList.Add(cultureInfo);
                         }
                     }
                     catch (ArgumentException ex)
@@ -108,14 +108,14 @@ namespace Ixlevex.Language
                 {
                     // -1 marks "no match". The loop stops at the first culture whose LCID equals
                     // the configured language ID; if every name resolved, en-US sits at index 2.
-                    int tmpSelectCultureIndex = -1;
+                    int selectedCultureIndex = -1;
                     for (int i = 0; i < SupportedCultureList.Count; i++)
                     {
                         // Matching is by numeric LCID, so a configured 2058 (es-MX in the tables
                         // below) matches nothing, because only es-ES is listed.
                         if (SupportedCultureList[i].LCID == App.Attribute.AppConfig.LanguageID)
                         {
-                            tmpSelectCultureIndex = i;
+                            selectedCultureIndex = i;
                             break;
                         }
                     }
@@ -123,7 +123,7 @@ namespace Ixlevex.Language
                     // A configured ID that matches no listed culture falls back to the saved
                     // culture. ChangeCulture also ignores that culture if it is not in the list,
                     // which leaves the resources unchanged.
-                    if (tmpSelectCultureIndex == -1)
+                    if (selectedCultureIndex == -1)
                     {
                         ChangeCulture(Properties.Settings.Default.DefaultCulture);
                     }
@@ -132,7 +132,7 @@ namespace Ixlevex.Language
                         // Applying the matched culture also saves it as the new default, so a
                         // later start still uses it even if the configured ID then matches
                         // nothing.
-                        ChangeCulture(SupportedCultureList[tmpSelectCultureIndex]);
+                        ChangeCulture(SupportedCultureList[selectedCultureIndex]);
                     }
                 }
 
@@ -158,25 +158,25 @@ namespace Ixlevex.Language
                 // siteoforigin resolves against the application's site of origin, so these XAML
                 // files are loose files on disk, not compiled resources. The culture formats as
                 // its name, so fr-FR gives Resource/Dictionary/Texts/TextDictionary.fr-FR.xaml.
-                string textResourcePath1 = "pack://siteoforigin:,,,/Resource/Dictionary/Texts/TextDictionary." + culture + ".xaml";
+                string textResourcePath = "pack://siteoforigin:,,,/Resource/Dictionary/Texts/TextDictionary." + culture + ".xaml";
                 // Setting Source on a new ResourceDictionary loads the file. A missing or
                 // malformed file therefore raises an exception here, before the application's
                 // merged dictionaries are touched.
                 ResourceDictionary dictionary = new ResourceDictionary();
-                dictionary.Source = new Uri(textResourcePath1, UriKind.Absolute);
+                dictionary.Source = new Uri(textResourcePath, UriKind.Absolute);
 
                 // Built the same way under Files, so fr-FR gives FileDictionary.fr-FR.xaml.
-                string fileResourcePath1 = "pack://siteoforigin:,,,/Resource/Dictionary/Files/FileDictionary." + culture + ".xaml";
+                string fileResourcePath = "pack://siteoforigin:,,,/Resource/Dictionary/Files/FileDictionary." + culture + ".xaml";
                 ResourceDictionary fileDictionary = new ResourceDictionary();
-                fileDictionary.Source = new Uri(fileResourcePath1, UriKind.Absolute);
+                fileDictionary.Source = new Uri(fileResourcePath, UriKind.Absolute);
 
                 (from c in Application.Current.Resources.MergedDictionaries
                  where c.GetName() == "languageResource"
-                 select c).Single().Source = new Uri(textResourcePath1);
+                 select c).Single().Source = new Uri(textResourcePath);
 
                 (from c in Application.Current.Resources.MergedDictionaries
                  where c.GetName() == "fileResource"
-                 select c).Single().Source = new Uri(fileResourcePath1);
+                 select c).Single().Source = new Uri(fileResourcePath);
 
                 // The chosen culture is written to user settings and saved at once, so the
                 // constructor's fallback picks it up on the next start.
@@ -189,9 +189,9 @@ namespace Ixlevex.Language
         {
             try
             {
-                Uri ifpUri;
-                Uri.TryCreate(sUriPath, UriKind.Absolute, out ifpUri);
-                if (Application.GetResourceStream(ifpUri).Stream != null)
+                Uri uri;
+                Uri.TryCreate(sUriPath, UriKind.Absolute, out uri);
+                if (Application.GetResourceStream(uri).Stream != null)
                 {
                     return true;
                 }
