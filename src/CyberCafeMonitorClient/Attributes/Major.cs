@@ -65,20 +65,20 @@ namespace CyberCafeMonitorClient.Attributes
         {
             // The version follows the file's last write time on disk, so rewriting the assembly
             // file changes it.
-            DateTime timeA = System.IO.File.GetLastWriteTime(GetType().Assembly.Location);
+            DateTime lastWriteTime = System.IO.File.GetLastWriteTime(GetType().Assembly.Location);
 
             // Gives "Ver:" plus an eight-digit year, month and day; the three int fields hold the
             // same parts separately.
-            this.AppInfo.BuildDateVersion = "Ver:" + timeA.ToString("yyyyMMdd");
-            this.AppInfo.YearOfBuildDate = timeA.Year;
-            this.AppInfo.MonthOfBuildDate = timeA.Month;
-            this.AppInfo.DayOfBuildDate = timeA.Day;
+            this.AppInfo.BuildDateVersion = "Ver:" + lastWriteTime.ToString("yyyyMMdd");
+            this.AppInfo.YearOfBuildDate = lastWriteTime.Year;
+            this.AppInfo.MonthOfBuildDate = lastWriteTime.Month;
+            this.AppInfo.DayOfBuildDate = lastWriteTime.Day;
             this.AppInfo.MutexName = "Internet Cafe Wireless Mouse Software";
 
-            string strExeName = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            string strExePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             // The trailing backslash lets later folders be built by plain concatenation, e.g.
             // ExeDir + Resource\Public\.
-            this.AppPath.ExeDir = System.IO.Path.GetDirectoryName(strExeName) + "\\";
+            this.AppPath.ExeDir = System.IO.Path.GetDirectoryName(strExePath) + "\\";
             this.AppPath.ResourceDir = this.AppPath.ExeDir + @"Resource\";
             this.AppPath.PublicResourceDir = this.AppPath.ResourceDir + @"Public\";
             // The config path is given once here, before ExistIniFile and IniReadValue, which take
